@@ -65,7 +65,7 @@ public class VFX : MonoBehaviour
 
             while (timeCount < duration)
             {
-                transform.localPosition = _iPosition + movement * Mathf.Sin(timeCount * speed) * shakePeriod;
+                transform.localPosition = _iPosition + movement * Mathf.Sin(timeCount * speed) * strength;
                 timeCount += Time.deltaTime;
 
                 yield return null;
