@@ -240,7 +240,7 @@ public static class Program
                 line += " " + field.Name + "=[" + string.Join("|", array.Cast<object>()) + "]";
             else if (value is string || (value != null && (value.GetType().IsPrimitive || value.GetType().IsEnum)))
                 line += " " + field.Name + "=" + (value is float f ? F(f) : value);
-            else if (value != null && value.GetType().Assembly == type.Assembly && !(value is UnityEngine.Object))
+            else if (value != null && value.GetType().Assembly == type.Assembly && !(value is UnityEngine.Object) && !(value is Array))
                 line += " " + field.Name + "={" + Fields(value, value.GetType()) + " }";
         }
         return line;

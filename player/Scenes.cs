@@ -141,6 +141,7 @@ public static class Scenes
         sound.cvPlayer = Add<AudioSource>("CVSource", sound.transform);
         sound.sePlayer = Add<AudioSource>("SESource", sound.transform);
         sound.seLoopPlayer = Add<AudioSource>("SELoopSource", sound.transform);
+        sound.musicPlayer.loop = sound.seLoopPlayer.loop = true;
         new GameObject("GameManager").AddComponent<GameManager>();
     }
 

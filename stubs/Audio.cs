@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+    public enum FFTWindow { Rectangular, Blackman }
 
     public sealed class AudioClip : Object
     {
@@ -32,6 +32,7 @@ namespace UnityEngine
         [NonSerialized] float _time;
 
         public AudioClip clip { get; set; }
+        public bool loop { get; set; }
         public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
         public bool isPlaying => _playing && !_paused;
         public float time { get => _time; set => _time = value; }
@@ -47,13 +48,17 @@ namespace UnityEngine
         public void Pause() { if (_playing) _paused = true; }
         public void UnPause() => _paused = false;
 
-        // Called by the frame loop: playback time runs with the frames and the clip stops at its end.
+        // Called by the frame loop: playback time runs with the frames; at the clip's end it stops, or starts over when looping.
         internal void Advance(float deltaTime)
         {
             if (!isPlaying) return;
             if (clip == null) { Stop(); return; }
             _time += deltaTime;
-            if (_time >= clip.length) Stop();
+            if (_time >= clip.length)
+            {
+                if (loop) _time -= clip.length;
+                else Stop();
+            }
         }
 
         // Spectrum of 2 * samples.Length frames of the clip from the current position.
@@ -78,15 +83,7 @@ namespace UnityEngine
         static double Window(FFTWindow window, int i, int n)
         {
             double p = 2.0 * Math.PI * i / (n - 1);
-            switch (window)
-            {
-                case FFTWindow.Triangle: return 1.0 - Math.Abs(2.0 * i / (n - 1) - 1.0);
-                case FFTWindow.Hamming: return 0.54 - 0.46 * Math.Cos(p);
-                case FFTWindow.Hanning: return 0.5 - 0.5 * Math.Cos(p);
-                case FFTWindow.Blackman: return 0.42 - 0.5 * Math.Cos(p) + 0.08 * Math.Cos(2 * p);
-                case FFTWindow.BlackmanHarris: return 0.35875 - 0.48829 * Math.Cos(p) + 0.14128 * Math.Cos(2 * p) - 0.01168 * Math.Cos(3 * p);
-                default: return 1.0;
-            }
+            return window == FFTWindow.Blackman ? 0.42 - 0.5 * Math.Cos(p) + 0.08 * Math.Cos(2 * p) : 1.0;
         }
 
         // In-place iterative radix-2 FFT; the length must be a power of two.
