@@ -208,7 +208,7 @@ public static class Program
     {
         switch (c)
         {
-            case TMP_Text text: return " text=\"" + text.text + "\"";
+            case TMP_Text text: return " text=\"" + text.text + "\" fontSize=" + F(text.fontSize) + " color=" + F(text.color);
             case Image image: return " sprite=" + F(image.sprite) + " color=" + F(image.color) + " enabled=" + image.enabled;
             case SpriteRenderer sr: return " sprite=" + F(sr.sprite) + " color=" + F(sr.color) + " enabled=" + sr.enabled;
             case CanvasGroup group: return " alpha=" + F(group.alpha) + " blocksRaycasts=" + group.blocksRaycasts;

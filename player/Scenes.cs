@@ -240,7 +240,7 @@ public static class Scenes
         extra.songNameText = Text("SongName", music);
 
         AudioVisualizer visualizer = Add<AudioVisualizer>("Visualizer", music);
-        visualizer.audioProfile = 5f;
+        visualizer.audioProfile = 1f;
         visualizer.minHeight = 2f;
         visualizer.maxHeight = 100f;
         visualizer.startColor = Color.white;
@@ -256,7 +256,7 @@ public static class Scenes
         {
             MusicToggle song = Go(file + "Toggle", music).AddComponent<MusicToggle>();
             song.file = file;
-            song.audioProfile = 5f;
+            song.audioProfile = 1f;
             song.musicToggle = song.gameObject.AddComponent<Toggle>();
             song.musicToggle.group = songs;
             song.musicToggle.onValueChanged.AddListener(_ => song.PlayMusic());

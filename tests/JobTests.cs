@@ -130,4 +130,39 @@ public class JobTests
         Assert.Contains("isOn=True", Shown(output, "Show5sTitleToggle")[0]);
         Assert.Contains("isOn=True", Shown(output, "ShowBGMTitleOnToggle")[0]);
     }
+
+    [Fact]
+    public void DebugToolPrintsTheCommandUnlocksAllMusicAndRestartsTheGame()
+    {
+        string data = NewData();
+        string output = Run("toggle AutoToggle on\nwait 4\nclick PrintCommandButton\nclick UnlockAllMusicButton\nclick RestartGameButton\n"
+            + "wait 0.5\nshow Black\nshow AutoToggle\nquit\n", "DemoLevel", data);
+        Assert.Contains("Line 3: Dialogue\tTrue\tCrys\tWelcome to the demo.* This line pauses,^ then waits for a click.\n", output);
+        Assert.Contains("MiddlePoint/Black: active=True", output);
+        Assert.Contains("isOn=False", Shown(output, "AutoToggle")[0]);
+        string[] save = File.ReadAllLines(Path.Combine(data, "save.txt"));
+        Assert.Equal(14, save.Count(l => l.StartsWith("M") && l.EndsWith("Unlocked")));
+        Assert.Contains("M14Unlocked", save);
+        Assert.Contains("DemoLevel", save);
+    }
+
+    [Fact]
+    public void Benchmark03SpawnsItsTextObjects()
+    {
+        string[] spawned = Shown(Run("wait 0.1\nshow New Game Object\n", "Benchmark03"), "New Game Object");
+        Assert.Equal(12, spawned.Length);
+        Assert.All(spawned, l => Assert.Contains("text=\"@\" fontSize=96 color=(1,1,0,1)", l));
+    }
+
+    [Fact]
+    public void SettingsAndUnlocksAreKeptAcrossARestart()
+    {
+        string data = NewData();
+        Run("click UnlockAllMusicButton\nclick ConfigButton\nwait 0.5\ntoggle VFXOffToggle on\ntoggle SoundTab on\nslide MusicSlider 0.5\nquit\n", "DemoLevel", data);
+        string output = Run("wait 0.2\nshow ExtraButton\nshow VFXOffToggle\nshow Mixer\nclick ExtraButton\nwait 0.5\ntoggle MusicTab on\nshow M04Toggle\n", "TitleLevel", data);
+        Assert.Contains("interactable=True", Shown(output, "ExtraButton")[0]);
+        Assert.Contains("isOn=True", Shown(output, "VFXOffToggle")[0]);
+        Assert.Contains("MusicVol=-12.041", Shown(output, "Mixer")[0]);
+        Assert.Contains("interactable=True", Shown(output, "M04Toggle")[0]);
+    }
 }
