@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -88,7 +87,7 @@ namespace UnityEngine
                     foreach (string line in File.ReadAllLines(loadedFrom))
                     {
                         string[] parts = line.Split('\t');
-                        if (parts.Length == 3 && parts[1].Length == 1) prefs[Unescape(parts[0])] = (parts[1][0], Unescape(parts[2]));
+                        if (parts.Length == 3 && parts[1].Length == 1) prefs[parts[0]] = (parts[1][0], parts[2]);
                     }
                 return prefs;
             }
@@ -109,7 +108,7 @@ namespace UnityEngine
         {
             Dictionary<string, (char type, string value)> all = Prefs;
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-            File.WriteAllLines(FilePath, all.Select(p => Escape(p.Key) + "\t" + p.Value.type + "\t" + Escape(p.Value.value)));
+            File.WriteAllLines(FilePath, all.Select(p => p.Key + "\t" + p.Value.type + "\t" + p.Value.value));
         }
 
         static bool Get(string key, char type, out string value)
@@ -123,20 +122,6 @@ namespace UnityEngine
         {
             Prefs[key] = (type, value);
             Save();
-        }
-
-        static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r");
-
-        static string Unescape(string s)
-        {
-            var sb = new StringBuilder();
-            for (int i = 0; i < s.Length; i++)
-            {
-                if (s[i] != '\\' || i + 1 == s.Length) { sb.Append(s[i]); continue; }
-                char c = s[++i];
-                sb.Append(c == 't' ? '\t' : c == 'n' ? '\n' : c == 'r' ? '\r' : c);
-            }
-            return sb.ToString();
         }
     }
 
