@@ -156,11 +156,6 @@ namespace UnityEngine
                 if (ReferenceEquals(c.owner, this) && ReferenceEquals(c.routine, routine)) Engine.StopCoroutine(c);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && ReferenceEquals(routine.owner, this)) Engine.StopCoroutine(routine);
-        }
-
         public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 

@@ -214,7 +214,6 @@ namespace UnityEngine
             c.resumeFrame = frameCount + 1;
             c.wait = yielded;
             if (yielded is WaitForSeconds w) c.resumeTime = Time.now + w.seconds;
-            else if (yielded is IEnumerator nested) c.wait = StartCoroutine(c.owner, nested);
         }
 
         internal static void StopCoroutine(Coroutine c)
@@ -263,7 +262,6 @@ namespace UnityEngine
             {
                 case WaitForSeconds _: return Time.now + 1e-6 >= resumeTime;
                 case AsyncOperation op: return op.isDone;
-                case Coroutine co: return co.done;
                 default: return true;
             }
         }

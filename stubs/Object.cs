@@ -55,12 +55,8 @@ namespace UnityEngine
             if (go != null) go.dontDestroy = true;
         }
 
-        public static Object Instantiate(Object original) => Cloner.Clone(original, false, default, default, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-            => Cloner.Clone(original, true, position, rotation, parent);
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, false, default, default, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Cloner.Clone(original, true, position, rotation, parent);
+            => Cloner.Clone(original, position, rotation, parent);
     }
 
     // Deep copy of a GameObject tree: same component types (constructors run), then the fields Unity would serialize.
@@ -68,7 +64,7 @@ namespace UnityEngine
     {
         static readonly Assembly stubs = typeof(Object).Assembly;
 
-        internal static Object Clone(Object original, bool placed, Vector3 position, Quaternion rotation, Transform parent)
+        internal static Object Clone(Object original, Vector3 position, Quaternion rotation, Transform parent)
         {
             GameObject srcRoot = original as GameObject ?? (original as Component)?.gameObject;
             if (srcRoot == null) throw new ArgumentException("Instantiate: the original is null or neither a GameObject nor a Component.");
@@ -82,8 +78,8 @@ namespace UnityEngine
                     if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map);
                 Transform t = root.transform;
                 if (parent != null) t.SetParent(parent, false);
-                if (placed) { t.position = position; t.rotation = rotation; }
-                else if (parent == null) { t.localPosition = srcRoot.transform.position; t.localScale = srcRoot.transform.lossyScale; }
+                t.position = position;
+                t.rotation = rotation;
                 return original is GameObject ? root : (Object)map[original];
             }
             finally { Engine.EndDefer(); }
@@ -180,8 +176,5 @@ namespace UnityEngine
     {
         public readonly Type[] types;
         public RequireComponent(Type requiredComponent) { types = new[] { requiredComponent }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { types = new[] { requiredComponent, requiredComponent2 }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        { types = new[] { requiredComponent, requiredComponent2, requiredComponent3 }; }
     }
 }

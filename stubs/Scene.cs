@@ -4,22 +4,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     public static class SceneManager
     {
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        static string activeScene = "";
         static string pendingScene;
         static AsyncOperation pendingOperation;
 
         // Host API: build creates the scene's objects; their Awakes run once the whole build is done.
         public static void Register(string name, Action build) => scenes[name] = build;
-
-        public static Scene GetActiveScene() => new Scene { name = activeScene };
 
         // Outside a frame the scene loads at once; inside a frame it loads at the end of that frame.
         public static void LoadScene(string sceneName)
@@ -58,7 +50,6 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject go in Engine.allObjects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && !go.dontDestroy) Engine.DestroyNow(go);
             Engine.ProcessDestroys();
-            activeScene = name;
             Engine.BeginDefer();
             try { scenes[name](); }
             finally { Engine.EndDefer(); }

@@ -180,7 +180,7 @@ namespace UnityEngine.UI
         public virtual void OnDrag(PointerEventData eventData)
         {
             if (content == null) return;
-            Vector2 view = transform is RectTransform rt ? rt.sizeDelta : Vector2.zero;
+            Vector2 view = transform is RectTransform rt ? rt.sizeDelta : new Vector2(0f, 0f);
             float w = content.sizeDelta.x - view.x, h = content.sizeDelta.y - view.y;
             Vector2 p = _normalizedPosition;
             if (horizontal && w > 0f) p.x -= eventData.delta.x / w;
