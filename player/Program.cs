@@ -58,7 +58,9 @@ public static class Program
 
     static void Run(string command, string rest)
     {
-        string[] parts = rest.Split(' ');
+        // toggle and slide take a name, which may hold spaces, then a value
+        string name = rest.Contains(' ') ? rest.Substring(0, rest.LastIndexOf(' ')) : rest;
+        string value = rest.Substring(rest.LastIndexOf(' ') + 1);
         switch (command)
         {
             case "wait":
@@ -73,11 +75,11 @@ public static class Program
                 Frames(1);
                 break;
             case "toggle":
-                Find<Toggle>(string.Join(" ", parts.Take(parts.Length - 1))).isOn = parts[^1] == "on";
+                Find<Toggle>(name).isOn = value == "on";
                 Frames(1);
                 break;
             case "slide":
-                Find<Slider>(string.Join(" ", parts.Take(parts.Length - 1))).value = float.Parse(parts[^1]);
+                Find<Slider>(name).value = float.Parse(value);
                 Frames(1);
                 break;
             case "key":

@@ -105,12 +105,12 @@ public static class Scenes
         return group;
     }
 
-    static Slider Sld(string name, Transform parent, float min, float max, float value, bool whole, UnityAction onChange)
+    /// <summary>
+    /// A slider over 0 to 1, the range every settings slider has.
+    /// </summary>
+    static Slider Sld(string name, Transform parent, float value, UnityAction onChange)
     {
         Slider slider = Add<Slider>(name, parent);
-        slider.minValue = min;
-        slider.maxValue = max;
-        slider.wholeNumbers = whole;
         slider.value = value;
         if (onChange != null)
             slider.onValueChanged.AddListener(_ => onChange());
@@ -310,8 +310,8 @@ public static class Scenes
         Set(config, "_confirmOff", Tgl("ConfirmOffToggle", system, false, confirm, null));
         Btn("ResetSystemButton", system, config.ResetSystem);
 
-        Set(config, "_textSpeed", Sld("TextSpeedSlider", text, 0, 1, 0.67f, false, config.SetTextSpeed));
-        Set(config, "_autoPageSpeed", Sld("AutoPageSlider", text, 0, 1, 0.5f, false, config.SetAutoPageSpeed));
+        Set(config, "_textSpeed", Sld("TextSpeedSlider", text, 0.67f, config.SetTextSpeed));
+        Set(config, "_autoPageSpeed", Sld("AutoPageSlider", text, 0.5f, config.SetAutoPageSpeed));
         Set(config, "_instantMode", Tgl("InstantModeToggle", text, false, null, config.SetInstantMode));
         ToggleGroup forward = Group("ForwardKeyGroup", text);
         Set(config, "_shift", Tgl("ShiftToggle", text, false, forward, config.SetForwardKey));
@@ -330,10 +330,10 @@ public static class Scenes
         Btn("ResetTextButton", text, config.ResetText);
 
         Set(config, "_mixer", mixer);
-        Set(config, "_musicSlider", Sld("MusicSlider", sound, 0, 1, 0.8f, false, config.SetBGMVol));
-        Set(config, "_SESlider", Sld("SESlider", sound, 0, 1, 0.8f, false, config.SetSEVol));
-        Set(config, "_SFXSlider", Sld("SFXSlider", sound, 0, 1, 0.8f, false, config.SetSFXVol));
-        Set(config, "_CVSlider", Sld("CVSlider", sound, 0, 1, 0.8f, false, config.SetCVVol));
+        Set(config, "_musicSlider", Sld("MusicSlider", sound, 0.8f, config.SetBGMVol));
+        Set(config, "_SESlider", Sld("SESlider", sound, 0.8f, config.SetSEVol));
+        Set(config, "_SFXSlider", Sld("SFXSlider", sound, 0.8f, config.SetSFXVol));
+        Set(config, "_CVSlider", Sld("CVSlider", sound, 0.8f, config.SetCVVol));
         ToggleGroup showTitle = Group("ShowBGMTitleGroup", sound);
         Set(config, "_showBGMTitleOnToggle", Tgl("ShowBGMTitleOnToggle", sound, true, showTitle, config.SetShowBGMTitle));
         Set(config, "_showBGMTitleOffToggle", Tgl("ShowBGMTitleOffToggle", sound, false, showTitle, null));
