@@ -179,6 +179,7 @@ public static class Scenes
         Btn("ConfigButton", canvas, () => title.SwitchToState("Config"));
         Button extraButton = Btn("ExtraButton", canvas, () => title.SwitchToState("Extra"));
         Btn("ExitButton", canvas, title.ExitButton);
+        Btn("WebButton", canvas, () => title.OpenWebURL("https://example.com"));
 
         title.loadUI = Panel("LoadPanel", canvas, block);
         title.modalUI = Panel("ModalPanel", canvas, block);

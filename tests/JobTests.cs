@@ -24,7 +24,7 @@ public class JobTests
     {
         string output = Run("wait 0.5\nshow MusicSource\nclick ConfigButton\nwait 0.5\nshow TitleManager\nshow ConfigPanel\n"
             + "show TitleParticle\nrightclick\nwait 0.5\nshow TitleManager\nshow ConfigPanel\nshow TitleParticle\n"
-            + "click LoadButton\nwait 0.5\nshow LoadPanel\nrightclick\nwait 0.5\nshow LoadPanel\n", "TitleLevel");
+            + "click LoadButton\nwait 0.5\nshow LoadPanel\nrightclick\nwait 0.5\nshow LoadPanel\nclick WebButton\n", "TitleLevel");
         Assert.Contains("clip=M04 playing=True", Shown(output, "MusicSource")[0]);
         string[] title = Shown(output, "TitleManager"), config = Shown(output, "ConfigPanel");
         string[] particle = Shown(output, "TitleParticle"), load = Shown(output, "LoadPanel");
@@ -36,6 +36,7 @@ public class JobTests
         Assert.Contains("particles=True", particle[1]);
         Assert.Contains("alpha=1", load[0]);
         Assert.Contains("alpha=0", load[1]);
+        Assert.Contains("OpenURL: https://example.com\n", output);
     }
 
     [Fact]
