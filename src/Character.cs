@@ -208,12 +208,12 @@ public class Character : MonoBehaviour
             float z = transform.localPosition.z;
 
             // The arc peaks _jumpHeight above the higher of start and target. The parabola y =
-            // a·x² + b·x passes through the target at x = 0 and through the start height at the
-            // start x. With start y = 0 and h = 1, b = 4/x and a = -4/x², so the peak of 1 is
-            // halfway.
+            // a·t² + b·t, in the share t = 1 - value of the jump still to go, passes through the
+            // target at t = 0 and through the start height at t = 1, so a jump straight up, down
+            // or in place works too. With start y = 0 and h = 1, b = 4 and a = -4, so the peak of
+            // 1 is halfway.
             float h = _jumpHeight + Mathf.Max(0f, y);
-            // A start x of zero divides by zero here.
-            float b = 2f * h / x * (1f + Mathf.Sqrt(1f - y / h));
+            float b = 2f * h * (1f + Mathf.Sqrt(1f - y / h));
             float a = -b * b / 4f / h;
 
             float speed = 1f / duration;
@@ -222,7 +222,7 @@ public class Character : MonoBehaviour
             {
 
                 x = Mathf.Lerp(iPos.x, 0f, value);
-                y = a * x * x + b * x;
+                y = a * (1f - value) * (1f - value) + b * (1f - value);
                 z = Mathf.Lerp(iPos.z, 0f, value);
                 transform.localPosition = new Vector3(x, y, z);
 

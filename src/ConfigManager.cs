@@ -174,9 +174,13 @@ public class ConfigManager : MonoBehaviour
     {
         _720.interactable = _windowedMode.isOn;
         _1080.interactable = _windowedMode.isOn;
-        // The toggles follow the actual screen size, so at any other size neither toggle is on.
-        _720.isOn = Screen.width == 1280 && Screen.height == 720;
-        _1080.isOn = Screen.width == 1920 && Screen.height == 1080;
+        // The toggles follow the size the screen is set to, which Screen reports only from the next
+        // frame: the stored size in windowed mode, the monitor's in fullscreen. At any other size
+        // neither toggle is on.
+        int width = _windowedMode.isOn ? SettingManager.GetScreenWidth() : Screen.currentResolution.width;
+        int height = _windowedMode.isOn ? SettingManager.GetScreenHeight() : Screen.currentResolution.height;
+        _720.isOn = width == 1280 && height == 720;
+        _1080.isOn = width == 1920 && height == 1080;
     }
 
     public void SetWindowMode()

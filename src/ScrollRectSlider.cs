@@ -45,8 +45,9 @@ public class ScrollRectSlider : MonoBehaviour
         scroll.onValueChanged.AddListener(value =>
             {
                 // passive is true here because the value comes from the scroll view, and the
-                // slider is moved to match it.
-                UpdateSlider(true, (_horizontal) ? value.x : value.y);
+                // slider is moved to match it. A horizontal view starts at 0, its left end, so its
+                // position is flipped to match the vertical one, which starts at 1, its top.
+                UpdateSlider(true, (_horizontal) ? 1f - value.x : value.y);
             }
         );
     }
@@ -142,7 +143,7 @@ public class ScrollRectSlider : MonoBehaviour
         else
         {
             if (slider.value < _sliderMax)
-                slider.value += nextPreviousLength / scroll.content.sizeDelta.y;
+                slider.value += nextPreviousLength / ((_horizontal) ? scroll.content.sizeDelta.x : scroll.content.sizeDelta.y);
         }
     }
 
@@ -156,7 +157,7 @@ public class ScrollRectSlider : MonoBehaviour
         else
         {
             if (slider.value > _sliderMin)
-                slider.value -= nextPreviousLength / scroll.content.sizeDelta.y;
+                slider.value -= nextPreviousLength / ((_horizontal) ? scroll.content.sizeDelta.x : scroll.content.sizeDelta.y);
         }
     }
 

@@ -12,6 +12,7 @@ public class StageManager : MonoBehaviour
     private Stage standbyStage;
     private bool _changingStage, _changingVariant;
     IEnumerator _stageCoroutine, _variantCoroutine, _characterCoroutine;
+    int _characterLin = -1;
     struct StageCommand
     {
         public bool sync;
@@ -94,9 +95,11 @@ public class StageManager : MonoBehaviour
         if (_changingStage)
         {
             // Character commands wait on _changingStage; stopping the waiting coroutine here keeps
-            // it from running against the stage being swapped out.
+            // it from running against the stage being swapped out. Its line is released, as it
+            // will not run.
             if (_characterCoroutine != null)
                 StopCoroutine(_characterCoroutine);
+            LevelManager.RemoveAsyncLin(_characterLin);
 
             // An interrupted stage change is completed at once: the outgoing stage is destroyed
             // and the standby one, still parented under BackPoint, is moved to MiddlePoint before
@@ -158,9 +161,9 @@ public class StageManager : MonoBehaviour
 
     IEnumerator ChangeVariantCoroutine(StageCommand command)
     {
-        // A zero duration or skipped VFX swaps the sprite immediately and skips every effect and
-        // flag.
-        if (command.duration == 0f || LevelManager.instance.SkippingVFX())
+        // A duration of zero or less, or skipped VFX, swaps the sprite immediately and skips every
+        // effect and flag.
+        if (command.duration <= 0f || LevelManager.instance.SkippingVFX())
             currentStage.background.sprite = currentStage.variants[command.variant];
         else
         {
@@ -921,11 +924,13 @@ public class StageManager : MonoBehaviour
         GameObject newStage;
 
         // The preloaded asset is used whenever a finished request exists, whatever stage it was
-        // loaded for, so nextStage must match the following command's stage.
+        // loaded for, so nextStage must match the following command's stage. A request serves that
+        // one change only.
         if (_preloadStage != null && _preloadStage.isDone)
             newStage = Instantiate(_preloadStage.asset, BackPoint.position, BackPoint.rotation, BackPoint) as GameObject;
         else
             newStage = Instantiate(Resources.Load("Stages/" + command.name, typeof(GameObject)), BackPoint.position, BackPoint.rotation, BackPoint) as GameObject;
+        _preloadStage = null;
 
         // A running preload is stopped before the next one starts, so only one request is tracked.
         if (_preloadCoroutine != null)
@@ -1671,6 +1676,7 @@ public class StageManager : MonoBehaviour
         // Only the latest handle is kept; an earlier waiting command still runs but can no longer
         // be stopped by ChangeStage.
         _characterCoroutine = CharacterControlCoroutine(command, index);
+        _characterLin = index;
         StartCoroutine(_characterCoroutine);
     }
 

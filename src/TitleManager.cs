@@ -51,7 +51,7 @@ public class UITransition : MonoBehaviour
         float iAlpha = _canvasGrp.alpha;
         // k runs from 0 to 1, and Lerp clamps it, so the loop ends exactly at alpha 1. Starting
         // from alpha 0 with duration 0.5, speed is 2 and the fade takes 0.5 s.
-        float speed = (1f - iAlpha) / duration;
+        float speed = 1f / duration;
         float k = 0f;
         while (_canvasGrp.alpha < 1)
         {
@@ -87,7 +87,7 @@ public class UITransition : MonoBehaviour
         // Input is cut before the fade starts, so a panel that is fading out cannot be clicked.
         DeactivateControl();
         float iAlpha = _canvasGrp.alpha;
-        float speed = iAlpha / duration;
+        float speed = 1f / duration;
         float k = 0f;
         while (_canvasGrp.alpha > 0)
         {

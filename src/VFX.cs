@@ -44,8 +44,9 @@ public class VFX : MonoBehaviour
         VFXCommand vfxCommand = new VFXCommand(command);
         if (vfxCommand.type == "ShakeVer" || vfxCommand.type == "ShakeHor")
         {
-            // A new shake replaces the one already running.
+            // A new shake replaces the one already running, and releases its async line.
             if (_shakeCoroutine != null) StopCoroutine(_shakeCoroutine);
+            LevelManager.RemoveAsyncLin(_shakeAsyncLin);
             if (!vfxCommand.sync) _shakeAsyncLin = index;
             _shakeCoroutine = ShakeCoroutine(vfxCommand.duration, vfxCommand.sync, vfxCommand.type);
             StartCoroutine(_shakeCoroutine);

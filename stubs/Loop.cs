@@ -48,6 +48,7 @@ namespace UnityEngine
                     if (op.EndOfFrame()) RemoveRef(pendingOps, op);
                 ProcessDestroys();
                 SceneManager.RunPending();
+                Screen.EndFrame();
                 Input.EndFrame();
             }
             finally { inFrame = false; }

@@ -60,11 +60,15 @@ namespace UnityEngine
         public static bool fullScreen { get; set; }
         public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080 };
 
-        public static void SetResolution(int width, int height, bool fullscreen)
+        static (int width, int height, bool fullscreen)? pending;
+
+        // As in Unity, the change takes effect when the current frame ends.
+        public static void SetResolution(int width, int height, bool fullscreen) => pending = (width, height, fullscreen);
+
+        internal static void EndFrame()
         {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
+            if (pending is (int w, int h, bool f)) { width = w; height = h; fullScreen = f; }
+            pending = null;
         }
     }
 

@@ -10,7 +10,7 @@ using Xunit;
 /// </summary>
 static class Host
 {
-    public static string Run(string input, string scene = null, string data = null, bool refusals = false)
+    public static string Run(string input, string scene = null, string data = null, bool refusals = false, string build = null)
     {
         ProcessStartInfo start = new ProcessStartInfo("dotnet")
         {
@@ -18,7 +18,7 @@ static class Host
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "player.dll"));
+        start.ArgumentList.Add(Path.Combine(build ?? AppContext.BaseDirectory, "player.dll"));
         if (scene != null)
             start.ArgumentList.Add(scene);
         start.Environment["GAME_DATA_PATH"] = data ?? NewData();
@@ -43,6 +43,23 @@ static class Host
         for (double t = 0; t < seconds; t += step)
             lines += "wait " + step.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\n" + string.Concat(names.Select(n => "show " + n + "\n"));
         return lines;
+    }
+
+    /// <summary>
+    /// A copy of the player whose DemoLevel plays these script lines, written here with their
+    /// fields split by spaces, which become tabs in the file.
+    /// </summary>
+    public static string Level(params string[] lines)
+    {
+        string player = NewData();
+        foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(player, Path.GetRelativePath(AppContext.BaseDirectory, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        File.WriteAllLines(Path.Combine(player, "Resources", "Levels", "DemoLevel.txt"), lines.Select(l => l.Replace(' ', '\t')));
+        return player;
     }
 
     public static string NewData()

@@ -24,7 +24,9 @@ public class JobTests
     {
         string output = Run("wait 0.5\nshow MusicSource\nclick ConfigButton\nwait 0.5\nshow TitleManager\nshow ConfigPanel\n"
             + "show TitleParticle\nrightclick\nwait 0.5\nshow TitleManager\nshow ConfigPanel\nshow TitleParticle\n"
-            + "click LoadButton\nwait 0.5\nshow LoadPanel\nrightclick\nwait 0.5\nshow LoadPanel\nclick WebButton\n", "TitleLevel");
+            + "click LoadButton\nwait 0.5\nshow LoadPanel\nrightclick\nwait 0.5\nshow LoadPanel\nclick WebButton\n"
+            + "click ConfigButton\nrightclick\nwait 0.4\nshow ConfigPanel\nclick ConfigButton\nwait 0.5\nrightclick\nclick ConfigButton\n"
+            + "wait 0.4\nshow ConfigPanel\n", "TitleLevel");
         Assert.Contains("clip=M04 playing=True", Shown(output, "MusicSource")[0]);
         string[] title = Shown(output, "TitleManager"), config = Shown(output, "ConfigPanel");
         string[] particle = Shown(output, "TitleParticle"), load = Shown(output, "LoadPanel");
@@ -37,6 +39,9 @@ public class JobTests
         Assert.Contains("alpha=1", load[0]);
         Assert.Contains("alpha=0", load[1]);
         Assert.Contains("OpenURL: https://example.com\n", output);
+        // A fade takes its duration from any alpha: a hide just after a show began, a show during a hide.
+        Assert.Contains("alpha=0 blocksRaycasts=False", config[2]);
+        Assert.Contains("alpha=1 blocksRaycasts=True", config[3]);
     }
 
     [Fact]
@@ -69,12 +74,13 @@ public class JobTests
     {
         string data = NewData();
         string output = Run("wait 0.2\nshow Screen\nclick ConfigButton\nwait 0.5\ntoggle WindowedToggle on\nshow Screen\nshow 720Toggle\n"
-            + "toggle 1080Toggle on\nshow Screen\ntoggle VFXOffToggle on\ntoggle ConfirmOffToggle on\nshow Screen\n", "TitleLevel", data);
+            + "toggle 1080Toggle on\nshow Screen\nshow 1080Toggle\ntoggle VFXOffToggle on\ntoggle ConfirmOffToggle on\nshow Screen\n", "TitleLevel", data);
         string[] screen = Shown(output, "Screen");
         Assert.Equal("Screen: 1920x1080 fullScreen=True", screen[0].Trim());
         Assert.Equal("Screen: 1280x720 fullScreen=False", screen[1].Trim());
         Assert.Contains("isOn=True interactable=True", Shown(output, "720Toggle")[0]);
         Assert.Equal("Screen: 1920x1080 fullScreen=False", screen[2].Trim());
+        Assert.Contains("isOn=True interactable=True", Shown(output, "1080Toggle")[0]);
 
         output = Run("wait 0.2\nshow Screen\nshow VFXOffToggle\nshow ConfirmOffToggle\nclick ConfigButton\nwait 0.5\n"
             + "click ResetSystemButton\nshow Screen\nshow VFXOnToggle\nshow ConfirmOnToggle\nshow 1080Toggle\n", "TitleLevel", data);

@@ -47,6 +47,16 @@ public class LevelTests
         Assert.Contains(background, l => l.Contains("MiddlePoint/Room(Clone)/Background") && l.Contains("sprite=Room0"));
         string[] save = File.ReadAllLines(Path.Combine(data, "save.txt"));
         Assert.Subset(save.ToHashSet(), new[] { "Street0", "Street1", "Room0" }.ToHashSet());
+
+        // A variant change with a negative duration swaps at once.
+        output = Run("wait 1\nshow Street(Clone)/Background\nshow NameBox\n", "DemoLevel",
+            build: Level("Stage True Street 0 0", "Stage True Street 1 -1", "Dialogue True Crys Done."));
+        Assert.Contains("sprite=Street1", Shown(output, "Background")[0]);
+        Assert.Contains("text=\"Crys\"", Shown(output, "NameBox")[0]);
+        // A character line waiting on a stage change that another change cuts short lets the level end.
+        output = Run("toggle AutoToggle on\nwait 8\nshow TitleManager\n", "DemoLevel",
+            build: Level("Stage False Room 0 2", "Character False 0 Move 1 1", "Stage True Street 0 1", "Dialogue True Crys Done."));
+        Assert.Contains("currentState=Normal", Shown(output, "TitleManager")[0]);
     }
 
     [Fact]
@@ -66,6 +76,11 @@ public class LevelTests
         Assert.Contains(crys, l => l.Contains("rot=8.8"));
         Assert.Contains("rot=15 ", crys[^1]);
         Assert.Contains("targetDegree=15", crys[^1]);
+        // A jump in place rises and lands where it stood.
+        output = Run("wait 0.3\nshow Crys\nwait 1\nshow Crys\n", "DemoLevel",
+            build: Level("Stage True Street 0 0", "Character True 0 Jump 0 0.5", "Dialogue True Crys Done."));
+        Assert.Contains("pos=(-3,0.9", Shown(output, "Crys")[0]);
+        Assert.Contains("pos=(-3,0,0)", Shown(output, "Crys")[1]);
     }
 
     [Fact]
@@ -76,6 +91,10 @@ public class LevelTests
         Assert.Contains(camera, l => l.Contains("pos=(0,0.2"));
         Assert.Contains(camera, l => l.Contains("pos=(0,-0.2"));
         Assert.Contains("pos=(0,0,-10)", camera[^1]);
+        // A shake that replaces a running one releases its line, so the level ends.
+        output = Run("toggle AutoToggle on\nwait 6\nshow TitleManager\n", "DemoLevel",
+            build: Level("VFX False ShakeVer 1", "VFX False ShakeHor 0.5", "Dialogue True Crys Done."));
+        Assert.Contains("currentState=Normal", Shown(output, "TitleManager")[0]);
     }
 
     [Fact]
