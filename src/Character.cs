@@ -38,7 +38,7 @@ public class Character : MonoBehaviour
     private Color _clrWht = new Color (1f, 1f, 1f, 0f);
 	#endregion
 
-	public void RemoveAllAyncLins(){
+	public void RemoveAllAsyncLins(){
 		LevelManager.RemoveAsyncLin (_moveAsyncLin);
 		LevelManager.RemoveAsyncLin (_poseAsyncLin);
 		LevelManager.RemoveAsyncLin (_nodAsyncLin);

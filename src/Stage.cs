@@ -28,11 +28,11 @@ public class Stage : MonoBehaviour
     }
 
 
-    public void RemoveAllAysncLines()
+    public void RemoveAllAsyncLines()
     {
         for (int i = 0; i < characters.Length; i++)
         {
-            characters[i].RemoveAllAyncLins();
+            characters[i].RemoveAllAsyncLins();
         }
     }
     
@@ -41,6 +41,6 @@ public class Stage : MonoBehaviour
     /// </summary>
     void OnDestroy()
     {
-        RemoveAllAysncLines();
+        RemoveAllAsyncLines();
     }
 }

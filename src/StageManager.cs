@@ -1663,7 +1663,7 @@ public class StageManager : MonoBehaviour
     {
         for (int i = 0; i < currentStage.characters.Length; i++)
         {
-            currentStage.characters[i].RemoveAllAyncLins();
+            currentStage.characters[i].RemoveAllAsyncLins();
         }
     }
 
