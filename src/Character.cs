@@ -350,7 +350,7 @@ public class Character : MonoBehaviour
 
 			// Same sin(v²) curve as the move; dividing by 0.894381 makes the summed rotation come
 			// to about degree.
-			float max = Mathf.Sqrt(Mathf.PI), speed = max / duration, moveSpeed = 0f, time = Time.time, moveMultiplier = degree / 0.894381f * speed;
+			float max = Mathf.Sqrt(Mathf.PI), speed = max / duration, moveSpeed = 0f, moveMultiplier = degree / 0.894381f * speed;
 			while (value < max) {
 				moveSpeed = Mathf.Sin(value * value) * moveMultiplier;
 				transform.Rotate (Vector3.forward * Time.deltaTime * moveSpeed);

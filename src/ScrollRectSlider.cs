@@ -173,6 +173,6 @@ public class ScrollRectSlider : MonoBehaviour
             return;
         }
 
-        slider.value = (_integer) ? (int)Mathf.Round(page) : page;
+        slider.value = (_integer) ? Mathf.Round(page) : page;
     }
 }

@@ -1719,7 +1719,7 @@ public class StageManager : MonoBehaviour
                 if (currentStage.backgroundBack.sprite == currentStage.variants[i])
                 {
                     stageInfo[0, 1] = i.ToString();
-                    stageInfo[0, 2] = currentStage.variants[i].name.ToString();
+                    stageInfo[0, 2] = currentStage.variants[i].name;
                     break;
                 }
             }
@@ -1768,7 +1768,7 @@ public class StageManager : MonoBehaviour
                 if (standbyStage.background.sprite == standbyStage.variants[i])
                 {
                     stageInfo[0, 1] = i.ToString();
-                    stageInfo[0, 2] = standbyStage.variants[i].name.ToString();
+                    stageInfo[0, 2] = standbyStage.variants[i].name;
                     break;
                 }
             }
@@ -1778,10 +1778,10 @@ public class StageManager : MonoBehaviour
             {
                 // The standby stage's characters have not been placed yet, so every field is saved
                 // as "0": first pose, first position, angle zero.
-                stageInfo[i + 1, 0] = 0.ToString();
-                stageInfo[i + 1, 1] = 0.ToString();
+                stageInfo[i + 1, 0] = "0";
+                stageInfo[i + 1, 1] = "0";
 
-                stageInfo[i + 1, 2] = 0.ToString();
+                stageInfo[i + 1, 2] = "0";
 
             }
         }
@@ -1797,7 +1797,7 @@ public class StageManager : MonoBehaviour
                 if (currentStage.background.sprite == currentStage.variants[i])
                 {
                     stageInfo[0, 1] = i.ToString();
-                    stageInfo[0, 2] = currentStage.variants[i].name.ToString();
+                    stageInfo[0, 2] = currentStage.variants[i].name;
                     break;
                 }
             }
