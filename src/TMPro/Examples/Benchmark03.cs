@@ -23,7 +23,7 @@ namespace TMPro.Examples
                 {
                     GameObject go = new GameObject();
                     // Every object is placed at the origin, so all NumberOfNPC objects overlap.
-                    go.transform.position = new Vector3(0, 0, 0);
+                    go.transform.position = Vector3.zero;
                     TextMeshPro textMeshPro = go.AddComponent<TextMeshPro>();
                     textMeshPro.alignment = TextAlignmentOptions.Center;
                     textMeshPro.fontSize = 96;
@@ -33,7 +33,7 @@ namespace TMPro.Examples
                 else
                 {
                     GameObject go = new GameObject();
-                    go.transform.position = new Vector3(0, 0, 0);
+                    go.transform.position = Vector3.zero;
                     TextMesh textMesh = go.AddComponent<TextMesh>();
                     // TheFont must be assigned in this branch. The renderer takes the font's own
                     // material.
